@@ -1,0 +1,20 @@
+using MAMP.Properties;
+using MAMP.Interfaces;
+using MAMP.Views;
+using System.Windows;
+using MAMP.Utility.ServiceHelper;
+
+namespace MAMP.Model
+{
+    /// <summary>
+    /// VersionUnknown is the fallback when the installed server matches none of the listed
+    /// versions.
+    /// </summary>
+    public enum MySQLVersion
+    {
+        Version55,
+        Version56,
+        Version57,
+        VersionUnknown
+    }
+}
