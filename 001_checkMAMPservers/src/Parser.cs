@@ -1,3 +1,5 @@
+using MAMP.Helpers;
+using MAMP.Utility;
 using System;
 using System.Linq;
 using System.IO;

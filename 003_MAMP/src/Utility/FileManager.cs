@@ -1,3 +1,4 @@
+using OSDetails = stopProcessesMAMP.OSDetails;
 using MAMP.Helpers;
 using MAMP.Model;
 using Newtonsoft.Json;
