@@ -1,3 +1,4 @@
+using MAMP.Utility;
 using System;
 using System.Collections.Generic;
 

@@ -1,3 +1,6 @@
+using MAMP.Interfaces;
+using MAMP.Utility;
+using ServiceHelper = MAMP.Utility.ServiceHelper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,13 +18,15 @@ namespace stopProcessesMAMP
         public ServiceHelper.HandleRequest finishedrequest;
         public ServiceHelper.HandleErrorRequest simpleExceptionHandler { get; set; }
         /// <summary>
-        /// Static and not set by either constructor, so start errors are reported only if a caller
-        /// assigns it.
+        /// Reports start errors when the instance was given no exception handler.
         /// </summary>
         public static ServiceHelper.HandleErrorRequest exceptionHandler;
         BackgroundWorker workerServicesStart;
         int mysqlport;
         string mySQLDataDir;
+        int mampProPort;
+        string mampProMySQLPassword;
+        string allUsersDBFolder;
         public ProccessStartManager(ServiceHelper.HandleRequest finishedrequest, ServiceHelper.HandleErrorRequest exceptionHandler, string mySQLDataDir = null)
         {
             this.finishedrequest = finishedrequest;
@@ -47,6 +52,24 @@ namespace stopProcessesMAMP
             this.mysqlport = mysqlport;
         }
 
+        /// <summary>
+        /// These overloads also keep the Pro edition's MySQL port and password and its all-users
+        /// database folder, so stopping also stops a mysqld that runs on that folder.
+        /// </summary>
+        public ProccessStartManager(ServiceHelper.HandleRequest finishedrequest, ServiceHelper.HandleErrorRequest exceptionHandler, string mySQLDataDir, int mampProPort, string mampProMySQLPassword, string allUsersDBFolder) : this(finishedrequest, exceptionHandler, mySQLDataDir)
+        {
+            this.mampProPort = mampProPort;
+            this.mampProMySQLPassword = mampProMySQLPassword;
+            this.allUsersDBFolder = allUsersDBFolder;
+        }
+
+        public ProccessStartManager(ServiceHelper.HandleRequest finishedrequest, int mysqlport, string mySQLDataDir, int mampProPort, string mampProMySQLPassword, string allUsersDBFolder) : this(finishedrequest, mysqlport, mySQLDataDir)
+        {
+            this.mampProPort = mampProPort;
+            this.mampProMySQLPassword = mampProMySQLPassword;
+            this.allUsersDBFolder = allUsersDBFolder;
+        }
+
         private void workerServicesStart_DoWork(object sender, DoWorkEventArgs e)
         {
             try
@@ -65,9 +88,10 @@ namespace stopProcessesMAMP
 
         private void workerServicesStart_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Result is Exception && exceptionHandler != null)
+            ServiceHelper.HandleErrorRequest handler = simpleExceptionHandler ?? exceptionHandler;
+            if (e.Result is Exception && handler != null)
             {
-                exceptionHandler((Exception)e.Result);
+                handler((Exception)e.Result);
             }
         }
 
@@ -196,6 +220,11 @@ namespace stopProcessesMAMP
         void StopMySQL()
         {
             SimpleLogger.Add2LogDirectly("Stoppping mysql process with mysqladmin.");
+            if (this.allUsersDBFolder != null && ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, this.allUsersDBFolder))
+            {
+                string proparameter = String.Format(" --user=root --password={0} --port={1} shutdown", this.mampProMySQLPassword, this.mampProPort);
+                ProcessStartHelper.DoShellExecuteCommandWithResultNonThread(Settings.GetBaseMampPath(), "\\bin\\mysql\\bin\\mysqladmin.exe", proparameter);
+            }
             request = new ServiceHelper.HandleRequest(MySQLStoppped);
             if (ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, this.mySQLDataDir))
             {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using MAMP.Utility;
+using Tests;
 using Xunit;
 
 namespace checkMAMPservers.Tests

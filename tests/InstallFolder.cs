@@ -5,7 +5,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace checkMAMPservers.Tests
+namespace Tests
 {
     /// <summary>
     /// Lays out the stand-in install folder (stubs/setup) in the test output folder, which is
