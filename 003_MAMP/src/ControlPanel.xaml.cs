@@ -27,6 +27,7 @@ using MAMP.Windows;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Diagnostics;
+using stopProcessesMAMP;
 
 namespace MAMP
 {
@@ -1797,9 +1798,8 @@ namespace MAMP
 
         private void ReInitMAMPDataSettings(MAMPSettings initData)
         {
-            // A map of the type to itself makes data a new copy, not the instance the preferences
-            // window edits.
-            Mapper.CreateMap<MAMPSettings, MAMPSettings>();
+            // A map of the type to itself (configured once, in WindowBase) makes data a new copy,
+            // not the instance the preferences window edits.
             data = Mapper.Map<MAMPSettings, MAMPSettings>(initData);
         }
 

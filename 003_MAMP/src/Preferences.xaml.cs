@@ -1,8 +1,8 @@
 using MAMP.Helpers;
+using MAMP.Interfaces;
 using MAMP.Model;
 using MAMP.Properties;
 using MAMP.Utility;
-using MAMP.Utility.Converters;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -13,7 +13,8 @@ using System.Windows.Media;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using MAMP.Utility.NetworkHelper;
+using stopProcessesMAMP;
+using static stopProcessesMAMP.NetworkHelper;
 using System.Threading.Tasks;
 using AutoMapper;
 
@@ -65,9 +66,6 @@ namespace MAMP
             // settings for the start/stop button
             enabledStartStopButtonHandler = enabledStartStopButton;
             areServersRunning = isServersRunning;
-
-            //init automapper
-            Mapper.CreateMap<MAMPSettings, MAMPSettings>();
 
             // This snapshot is a separate object from the bound settings. Edits made through the
             // bindings change data, not this copy, which is what makes the Equals check and the
@@ -446,7 +444,7 @@ namespace MAMP
 
         private void ShowMAMPConfiguratorError()
         {
-            MessageBox.Show(Resources.MAMP_ConfigureError, Resources.MAMP_Configuration, MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(Properties.Resources.MAMP_ConfigureError, Properties.Resources.MAMP_Configuration, MessageBoxButton.OK, MessageBoxImage.Error);
 
             aw.Add2Log("E", "There was an error in configuration files. Did you changed or deleted configuration files so that it can not be reconfigured now?");
         }

@@ -1,7 +1,6 @@
 using MAMP.Interfaces;
 using MAMP.Utility.ServiceHelper;
 using MAMP.Properties;
-using MAMP.Views;
 using System.Windows;
 
 namespace MAMP.Model

@@ -1,6 +1,5 @@
 using MAMP.Properties;
 using MAMP.Interfaces;
-using MAMP.Views;
 using System.Windows;
 using MAMP.Utility.ServiceHelper;
 

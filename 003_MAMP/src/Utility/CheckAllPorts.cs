@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Net;
 using MAMP.Model;
+using stopProcessesMAMP;
 
 namespace MAMP.Utility{
 	/// <summary>

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using MAMP.Model;
 using MAMP.Utility;
+using ProccessHelper = stopProcessesMAMP.ProccessHelper;
 using System.Threading.Tasks;
 
 namespace MAMP.Windows {

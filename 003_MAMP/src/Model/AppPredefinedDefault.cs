@@ -1,0 +1,6 @@
+namespace MAMP.Model
+{
+    public class AppPredefinedDefault
+    {
+    }
+}
