@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,6 +26,18 @@ namespace Tests
             setup.WaitForExit();
             Assert.Equal(0, setup.ExitCode);
             return folder + Path.DirectorySeparatorChar;
+        }
+
+        /// <summary>
+        /// Polls the check for up to 30 seconds, then asserts it.
+        /// </summary>
+        public static void WaitUntil(Func<bool> check)
+        {
+            for (int i = 0; i < 60 && !check(); i++)
+            {
+                Thread.Sleep(500);
+            }
+            Assert.True(check());
         }
     }
 }

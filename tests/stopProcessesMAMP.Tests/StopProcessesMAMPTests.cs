@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using MAMP.Utility;
 using Tests;
 using Xunit;
@@ -33,22 +32,13 @@ namespace stopProcessesMAMP.Tests
         private static void StartApache()
         {
             Start(@"bin\apache\bin\httpd.exe", "-f \"" + Settings.GetBaseMampPath() + Constants.apacheconfpath + "\"");
-            WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_APACHE).Count == 2);
+            InstallFolder.WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_APACHE).Count == 2);
         }
 
         private static void StartMySQL()
         {
             Start(@"bin\mysql\bin\mysqld.exe", "--defaults-file=\"" + Settings.GetBaseMampPath() + Constants.mysqlconfpath + "\"");
-            WaitUntil(() => NetworkHelper.CheckIfLocalPortIsOpen(8889));
-        }
-
-        private static void WaitUntil(Func<bool> check)
-        {
-            for (int i = 0; i < 60 && !check(); i++)
-            {
-                Thread.Sleep(500);
-            }
-            Assert.True(check());
+            InstallFolder.WaitUntil(() => NetworkHelper.CheckIfLocalPortIsOpen(8889));
         }
 
         [Fact]
@@ -61,7 +51,7 @@ namespace stopProcessesMAMP.Tests
 
             typeof(ProccessHelper).Assembly.EntryPoint.Invoke(null, new object[] { new string[] { "8889" } });
 
-            WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_APACHE).Count == 0 && ProccessHelper.GetProccessIDsByName(Constants.PROC_MYSQL).Count == 0);
+            InstallFolder.WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_APACHE).Count == 0 && ProccessHelper.GetProccessIDsByName(Constants.PROC_MYSQL).Count == 0);
             Assert.Contains(": Shutdown complete", File.ReadAllText(mysqlLog));
         }
 
@@ -102,7 +92,7 @@ namespace stopProcessesMAMP.Tests
 
             File.WriteAllText(pidfile, pid);
             ProccessHelper.KillProcessAndChildren(Convert.ToInt32(pid.Trim()));
-            WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_APACHE).Count == 0);
+            InstallFolder.WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_APACHE).Count == 0);
         }
     }
 }
