@@ -18,7 +18,7 @@ namespace MAMP.Tests
         /// <summary>
         /// An install folder whose configuration names it, as the control panel leaves it.
         /// </summary>
-        private static Parser Setup()
+        internal static Parser Setup()
         {
             string mampPath = InstallFolder.Setup();
             Parser parser = new Parser(mampPath + Constants.apacheconfpath, mampPath + Constants.mysqlconfpath);
