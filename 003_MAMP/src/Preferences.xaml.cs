@@ -514,6 +514,15 @@ namespace MAMP
             }
             ShowAllDict();
         }
+
+        //the cache list is refilled when the PHP version changes and then gives -1, which SetPHPCacheIdFromConverter clamps to 0
+        private void cmbCache_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (sender is ComboBox)
+            {
+                SetPHPCacheIdFromConverter(((ComboBox)sender).SelectedIndex);
+            }
+        }
                
 
         /// <summary>

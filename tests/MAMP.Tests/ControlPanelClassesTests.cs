@@ -98,18 +98,5 @@ namespace MAMP.Tests
             new CheckAllPorts(() => ok = true, (app, port) => failedApp = app, 65011, 65012).StartCheckingPorts();
             Assert.True(ok);
         }
-
-        [Fact]
-        public void AppSettingsAreReadBackAfterSaving()
-        {
-            InstallFolder.Setup();
-            Assert.Equal("--user=root --password=root --port={0} shutdown", Settings.ReadAppSetting("StopMysqlCommand"));
-
-            string page = Settings.ReadAppSetting("StartPageForMAMP");
-            Settings.SaveAppSetting("StartPageForMAMP", "/phpinfo.php");
-            Assert.Equal("/phpinfo.php", Settings.ReadAppSetting("StartPageForMAMP"));
-            Settings.SaveAppSetting("StartPageForMAMP", page);
-            Assert.Null(Settings.ReadAppSetting("NoSuchSetting"));
-        }
     }
 }

@@ -43,9 +43,9 @@ namespace MAMP.Tests
             InstallFolder.WaitUntil(() => started || failure != null);
             Assert.Null(failure);
             Assert.True(webServer.IsRunning());
-            Assert.Equal(2, ProccessHelper.GetProccessIDsByName(processName).Count);
-            Assert.Equal(webServer is NginxWebServer ? 2 : 0, ProccessHelper.GetProccessIDsByName(Constants.PROC_PHP_CGI).Count);
-            Assert.True(ProccessHelper.IsProcessActiveByNameAndPort(processName, webServer.GetPort(), null));
+            // the servers' children may still be starting
+            InstallFolder.WaitUntil(() => ProccessHelper.GetProccessIDsByName(processName).Count == 2 && ProccessHelper.IsProcessActiveByNameAndPort(processName, webServer.GetPort(), null));
+            InstallFolder.WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_PHP_CGI).Count == (webServer is NginxWebServer ? 2 : 0));
             Assert.True(ProccessHelper.IsProcessActiveByNameAndPort(Constants.PROC_MYSQL, 8889, dataDir));
             string busyApp = null;
             new CheckAllPorts(() => { }, (app, port) => busyApp = app + port, webServer.GetPort(), 8889).StartCheckingPorts();
