@@ -72,7 +72,8 @@ namespace MAMP.Tests
         {
             Parser parser = Setup();
             StartAndStop(new NginxWebServer(parser), parser, Constants.PROC_NGINX);
-            Assert.Empty(ProccessHelper.GetProccessIDsByName(Constants.PROC_PHP_CGI));
+            // Kill returns before a killed php-cgi has left the process list
+            InstallFolder.WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_PHP_CGI).Count == 0);
         }
 
         [Fact]
