@@ -139,6 +139,7 @@ namespace checkMAMPservers
             this.apacheConfText = FileManager.LoadTextFromFile(this.apacheConf);
             this.mysqlConfText = FileManager.LoadTextFromFile(this.mysqlConf);
             this.phpConfText = FileManager.LoadTextFromFile(this.phpConf);
+            this.NginxConfText = FileManager.LoadTextFromFile(this.NginxConf);
             this.phpmyAdminConf = Settings.GetBaseMampPath() + Constants.phpMyAdminFolder + @"config.inc.php";
             this.phpmyAdminConfText = FileManager.LoadTextFromFile(this.phpmyAdminConf);
         }
@@ -719,11 +720,11 @@ namespace checkMAMPservers
 
         public bool writeApachePortToConf(string newport)
         {
-            string pattern_exp = @"[\r\n]+DocumentRoot \""([^\""]+)\""";
+            string pattern_exp = @"[\r\n]Listen +([0-9]+)";
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                this.apacheConfText = this.apacheConfText.Replace(m.Value, "\r\nDocumentRoot \"testdata\"");
+                this.apacheConfText = this.apacheConfText.Replace(m.Value, "\nListen " + newport);
                 return true;
             }
             return false;

@@ -63,6 +63,8 @@ namespace checkMAMPservers.Tests
             Assert.Equal("php5.4.45", parser.GetPhpMin());
             Assert.Equal("php5.6.40", parser.GetPhpMax());
             Assert.Equal("8889", parser.GetMySQLPortFromConf());
+            // the caller names the php.ini here; the Nginx text is loaded all the same
+            Assert.Equal(7888, new Parser(conf, mampPath + Constants.mysqlconfpath, mampPath + @"conf\php5.4.45\php.ini").getNginxListenPort());
 
             // Listen counts only after a line break, so a commented or first-line Listen does not.
             File.WriteAllText(conf, "Listen 81\n#Listen 82\n" + File.ReadAllText(conf).Replace("\nListen 8888", "\nListen 0080"));
@@ -87,6 +89,12 @@ namespace checkMAMPservers.Tests
             Parser saved = NewParser(mampPath);
             Assert.Equal("8080", saved.getApachePortFromConf());
             Assert.Equal("3307", saved.GetMySQLPortFromConf());
+
+            string documentRoot = saved.getDocumentRootFromConf();
+            Assert.True(saved.writeApachePortToConf("8081"));
+            saved.SaveChanges();
+            Assert.Equal("8081", NewParser(mampPath).getApachePortFromConf());
+            Assert.Equal(documentRoot, NewParser(mampPath).getDocumentRootFromConf());
         }
     }
 }
