@@ -131,8 +131,8 @@ namespace stopProcessesMAMP
 
         public static bool CheckIfInternetConnectionIsOn()
         {
-            
-                Ping ping = new Ping();
+            using (Ping ping = new Ping())
+            {
                 PingOptions options = new PingOptions();
                 options.DontFragment = true;
 
@@ -154,9 +154,9 @@ namespace stopProcessesMAMP
                 }
                 else
                 {
-                    return true;
+                    return false;
                 }
-         
+            }
         }
 
         public static string RandomizeMAMPRepositoryServerName()
@@ -179,6 +179,7 @@ namespace stopProcessesMAMP
             }
             catch (Exception ex)
             {
+                tcpClient.Close();
                 System.Diagnostics.Debug.WriteLine(ex.Message);
             }
             return false;

@@ -467,11 +467,13 @@ namespace stopProcessesMAMP
         {
             // A pid of -1 from a missing pid file matches no children and fails the lookup below
             // without throwing out.
-            System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("Select * From Win32_Process Where ParentProcessID=" + pid);
-            System.Management.ManagementObjectCollection moc = searcher.Get();
-            foreach (System.Management.ManagementObject mo in moc)
+            using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("Select * From Win32_Process Where ParentProcessID=" + pid))
+            using (System.Management.ManagementObjectCollection moc = searcher.Get())
             {
-                KillProcessAndChildren(Convert.ToInt32(mo["ProcessID"]));
+                foreach (System.Management.ManagementObject mo in moc)
+                {
+                    KillProcessAndChildren(Convert.ToInt32(mo["ProcessID"]));
+                }
             }
             try
             {

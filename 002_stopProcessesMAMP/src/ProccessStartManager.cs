@@ -197,6 +197,8 @@ namespace stopProcessesMAMP
 
         private void mysqlnotstarted(Exception e)
         {
+            if(this.simpleExceptionHandler != null)
+               this.simpleExceptionHandler(e);
         }
 
         private void mysqlstarted(int ProcID)
@@ -243,6 +245,8 @@ namespace stopProcessesMAMP
             SimpleLogger.Add2LogDirectly("MySQL did not stop.");
             SimpleLogger.Add2LogDirectly("Please check your configuration and try again..");
             SimpleLogger.Add2LogDirectly("Please also check if you use proper root passowrd if you have changed default.");
+            if (finishedrequest != null)
+                finishedrequest();
         }
 
         private void MySQLStoppped()

@@ -40,7 +40,7 @@ namespace System.Management
         public ManagementException(string message) : base(message) { }
     }
 
-    public class ManagementObjectCollection : IEnumerable<ManagementObject>
+    public class ManagementObjectCollection : IEnumerable<ManagementObject>, IDisposable
     {
         private readonly List<ManagementObject> rows;
 
@@ -51,9 +51,11 @@ namespace System.Management
         public IEnumerator<ManagementObject> GetEnumerator() { return rows.GetEnumerator(); }
 
         IEnumerator IEnumerable.GetEnumerator() { return rows.GetEnumerator(); }
+
+        public void Dispose() { } // nothing is held: the rows are read from /proc at once
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private static readonly Regex Where = new Regex(
             @"\bFROM\s+Win32_Process\s+WHERE\s+(ProcessId|ParentProcessId)\s*=\s*(-?\d+)",
@@ -64,6 +66,8 @@ namespace System.Management
         public ManagementObjectSearcher(string query) { this.query = query; }
 
         public ManagementObjectSearcher(string scope, string query) { this.query = query; }
+
+        public void Dispose() { }
 
         public ManagementObjectCollection Get()
         {

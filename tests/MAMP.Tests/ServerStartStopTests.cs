@@ -76,11 +76,13 @@ namespace MAMP.Tests
             InstallFolder.WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_PHP_CGI).Count == 0);
         }
 
-        [Fact]
-        public void AWebServerThatCannotStartReachesTheExceptionHandler()
+        [Theory]
+        [InlineData(@"bin\apache\bin\httpd.exe")]
+        [InlineData(@"bin\mysql\bin\mysqld.exe")]
+        public void AServerThatCannotStartReachesTheExceptionHandler(string program)
         {
             Parser parser = Setup();
-            File.Delete(Settings.GetBaseMampPath() + @"bin\apache\bin\httpd.exe");
+            File.Delete(Settings.GetBaseMampPath() + program);
             bool started = false;
             Exception failure = null;
 
@@ -89,6 +91,11 @@ namespace MAMP.Tests
             InstallFolder.WaitUntil(() => failure != null);
             Assert.False(started);
             Assert.Empty(ProccessHelper.GetProccessIDsByName(Constants.PROC_MYSQL));
+            foreach (int pid in ProccessHelper.GetProccessIDsByName(Constants.PROC_APACHE))
+            {
+                ProccessHelper.KillProcessAndChildren(pid);
+            }
+            InstallFolder.WaitUntil(() => ProccessHelper.GetProccessIDsByName(Constants.PROC_APACHE).Count == 0);
         }
     }
 }
