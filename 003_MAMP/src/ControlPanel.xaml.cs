@@ -867,9 +867,14 @@ namespace MAMP
                     {
                         string newPassword = "root";
 
-                        ChangeMySQLPasswordOnServer(mysqlOldPassword, newPassword, data.mysqlport);
-
-                        aw.Add2Log("I", "First check when MySQL password is updated from empty to default was success.");
+                        if (ChangeMySQLPasswordOnServer(mysqlOldPassword, newPassword, data.mysqlport))
+                        {
+                            aw.Add2Log("I", "First check when MySQL password is updated from empty to default was success.");
+                        }
+                        else
+                        {
+                            aw.Add2Log("E", "First check when MySQL password is updated from empty to default was not success.");
+                        }
 
                         // The flag is cleared on success and on failure alike, so the
                         // empty-password check is tried only once per app run.
@@ -973,16 +978,17 @@ namespace MAMP
 
             try
             {
-                 Socket Testsock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                 Testsock.ReceiveTimeout = 20;
-                //Test if port is open 
-                Testsock.Connect(Host, PortNumber);
+                using (Socket Testsock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    Testsock.ReceiveTimeout = 20;
+                    //Test if port is open 
+                    Testsock.Connect(Host, PortNumber);
 
 
-                // Reaching this point means the connect succeeded, so something is listening on
-                // the port.
-                return true;
-
+                    // Reaching this point means the connect succeeded, so something is listening on
+                    // the port.
+                    return true;
+                }
 
             }
             catch (SocketException e)
@@ -1218,7 +1224,7 @@ namespace MAMP
         {
             try
             {
-                if (webServer.IsRunning() && ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, ParserConfiguration.GetMySQLDataDirFromConf()) && data.StopWhenMAMPStop == true)
+                if ((webServer.IsRunning() || ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, ParserConfiguration.GetMySQLDataDirFromConf())) && data.StopWhenMAMPStop == true)
                 {
                     ShowLoadingIndicatorUI();
 

@@ -345,6 +345,7 @@ namespace MAMP
                 data.BasicSettingsChanged = false;
 
                 finishedStopRequest();
+                Close();
             }
             else
                 Close();

@@ -30,10 +30,12 @@ namespace MAMP.Tests
             parser.writeNginxPIDPath();
             parser.writeNginxDocumentRoot(mampPath + "htdocs");
             parser.writeNginxErrorLog();
+            Assert.True(parser.writeApachePortToConf("8081"));
             parser.SaveChanges();
 
             parser = NewParser(mampPath);
             Assert.True(parser.IsCurrentMAMPPathValid());
+            Assert.Equal("8081", parser.getApachePortFromConf());
             Assert.Equal(mampPath + "htdocs", parser.getDocumentRootFromConf());
             Assert.Equal(FileManager.ChangeBackSlashToSlash(mampPath + @"db\mysql\"), FileManager.ChangeBackSlashToSlash(parser.GetMySQLDataDirFromConf()));
             Assert.StartsWith(mampPath, parser.GetPHPIniDirFromConf());
@@ -70,6 +72,25 @@ namespace MAMP.Tests
             Assert.Equal("nocache", engine.GetCacheName(1, 0));
             Assert.Equal("opcache", engine.GetCacheName(0, (int)Parser.phpCaches.opcache));
             Assert.Equal(NewParser(mampPath).GetCacheName(), engine.GetCacheName(1, (int)NewParser(mampPath).GetCacheversion()));
+
+            // a second folder for the same version is skipped, not a failed listing
+            string duplicate = mampPath + @"bin\php\php56.40";
+            Directory.CreateDirectory(duplicate);
+            try
+            {
+                Assert.Equal(2, FileManager.PHPVersionsFromDirectory(false).Count);
+            }
+            finally
+            {
+                Directory.Delete(duplicate);
+            }
+        }
+
+        [Fact]
+        public void CreateOnlyFullPathNoFileNameCutsOnlyTheFileNameAtTheEnd()
+        {
+            Assert.Equal("/tmp/app/logs/", FileManager.CreateOnlyFullPathNoFileName("/tmp/app/logs/", "app", null));
+            Assert.Equal("/tmp/app/", FileManager.CreateOnlyFullPathNoFileName("/tmp/app/app", "app", null));
         }
 
         [Fact]

@@ -402,10 +402,10 @@ namespace MAMP.Utility {
 
     public static string CreateOnlyFullPathNoFileName(string basepath, string additionalFilename, string mainpath) {
       string fullpath = CreateFullPath(basepath, additionalFilename, mainpath, true);
-      string filename = GetFileNameFromPath(basepath);
+      string filename = GetFileNameFromPath(fullpath);
 
-      // Replace removes every occurrence of the file name text, not only the one at the end.
-      fullpath = fullpath.Replace(filename, string.Empty);
+      // Only the file name at the end is cut off.
+      fullpath = fullpath.Substring(0, fullpath.Length - filename.Length);
 
       return fullpath;
     }
@@ -607,10 +607,10 @@ namespace MAMP.Utility {
             double finald = System.Convert.ToDouble(finalven, cultureen);
             SimpleLogger.Add2LogDirectly("finald:" + finald.ToString());
 
-            // Dictionary.Add throws on a duplicate key, so this message is logged before the Add
-            // below is reached.
+            // A second folder with the same key is logged and skipped; the first one listed stays.
             if (PHPVerionsDict.ContainsKey(finald)) {
               SimpleLogger.Add2LogDirectly("There is more than one PHP version with the same name. Please remove the same PHP version number folder." + finald.ToString());
+              continue;
             }
 
             if (osversion.VistaOrNewer) {
@@ -694,7 +694,7 @@ namespace MAMP.Utility {
       string dtafile = null;
       if (assemb != null) {
         FileVersionInfo version = FileVersionInfo.GetVersionInfo(assemb.Location);
-        dtafile = String.Format("{0}.{1}{2}", version.FileMajorPart.ToString(), version.FileMinorPart.ToString(), version.FileBuildPart.ToString());
+        dtafile = String.Format("{0}.{1}{2}", version.FileMajorPart.ToString(), version.FileMinorPart.ToString(), version.FileBuildPart.ToString("00"));
       }
 
       CultureInfo cultureen = new CultureInfo("en");
@@ -744,10 +744,10 @@ namespace MAMP.Utility {
     }
 
     public static string FixIconPathFileName(string filePath) {
-      if (!filePath.EndsWith(".exe")) {
+      if (!filePath.EndsWith(".exe") && filePath.Contains(".exe")) {
         int indexOf = filePath.IndexOf(".exe");
-        // Cuts everything after the first ".exe", so "C:\a.exe,0" becomes "C:\a.exe". If ".exe" is
-        // absent, IndexOf is -1 and the first three characters are kept.
+        // Cuts everything after the first ".exe", so "C:\a.exe,0" becomes "C:\a.exe". A path
+        // without ".exe" is kept as it is.
         filePath = filePath.Substring(0, indexOf + 4);
       }
 
@@ -859,7 +859,7 @@ namespace MAMP.Utility {
 
       using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
         Int64 tokenCount = 0;
-        Int64 endPos = fs.Length / sizeOfChar;
+        Int64 endPos = fs.Length;
 
         for (Int64 pos = sizeOfChar; pos < endPos; pos += sizeOfChar) {
           fs.Seek(-pos, SeekOrigin.End);

@@ -742,12 +742,12 @@ namespace MAMP.Utility
 
         public bool writeApachePortToConf(string newport)
         {
-            string regexstring = @"[\r\n]+DocumentRoot \""([^""]+)\""";
+            string regexstring = @"[\r\n]Listen +([0-9]+)";
             Match m = Regex.Match(apacheConfText, regexstring);
 
             if (m.Success)
             {
-                apacheConfText = apacheConfText.Replace(m.Value, "\r\nDocumentRoot \"testdata\"");
+                apacheConfText = apacheConfText.Replace(m.Value, "\nListen " + newport);
                 return true;
             }
             return false;
