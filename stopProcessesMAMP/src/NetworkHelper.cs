@@ -23,18 +23,18 @@ namespace stopProcessesMAMP
         public static List<string> GetInterNetworkIPAddress()
         {
             IPHostEntry host;
-            List<string> lip = new List<string>();
+            List<string> ipAddresses = new List<string>();
 
             host = Dns.GetHostEntry(Dns.GetHostName());
             foreach (IPAddress ip in host.AddressList)
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    lip.Add(ip.ToString());
+                    ipAddresses.Add(ip.ToString());
                 }
             }
 
-            return lip;
+            return ipAddresses;
         }
         /// <summary>
         /// True only if a listener could bind the port on the first address "localhost" resolves
@@ -164,8 +164,7 @@ namespace stopProcessesMAMP
             Random randomizer = new Random();
             // Next(1, 11) yields 1 to 10 inclusive, e.g. "packages7".
             int number = randomizer.Next(1, 11);
-            string servername = "packages" + number;
-            return servername;
+            return "packages" + number;
         }
 
         public static bool CheckIfLocalPortIsOpen(int port)

@@ -155,7 +155,7 @@ namespace stopProcessesMAMP
         public static int GetChildProcessFromActiveMemory(string name, int ParentId)
         {
             System.Diagnostics.Process[] proc = System.Diagnostics.Process.GetProcessesByName(name);
-            int success = -1;
+            int childProcessId = -1;
             bool oneparentnameapache = false;
             try
             {
@@ -174,7 +174,7 @@ namespace stopProcessesMAMP
                             if (prcparent.ProcessName == Constants.PROC_APACHE)
                             {
                                 oneparentnameapache = true;
-                                success = prc.Id;
+                                childProcessId = prc.Id;
 
                             }
                         }
@@ -185,16 +185,16 @@ namespace stopProcessesMAMP
                 if (oneparentnameapache)
                 {
 
-                    return success;
+                    return childProcessId;
 
                 }
             }
             catch (Exception ex)
             {
-                return success;
+                return childProcessId;
             }
 
-            return success;
+            return childProcessId;
         }
 
         public static bool IsProcessActiveByNameInMemory(string name)
@@ -317,9 +317,8 @@ namespace stopProcessesMAMP
         }
 
         //https://stackoverflow.com/questions/63760/specific-c-sharp-process-grabbing-its-parent-process-name :
-        public static System.Diagnostics.Process GetParentProcessById(int p)
+        public static System.Diagnostics.Process GetParentProcessById(int pid)
         {
-            int pid = p;
             // Uses WMI because System.Diagnostics.Process exposes no parent id.
             string query = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", pid);
             var search = new System.Management.ManagementObjectSearcher("root\\CIMV2", query);
@@ -336,9 +335,7 @@ namespace stopProcessesMAMP
             {
                 // Returns null if the parent already exited; a reused parent id can return an
                 // unrelated process.
-                System.Diagnostics.Process parent = System.Diagnostics.Process.GetProcessById((int)parentId);
-
-                return parent;
+                return System.Diagnostics.Process.GetProcessById((int)parentId);
             }
             catch (Exception ex)
             {

@@ -152,7 +152,7 @@ namespace stopProcessesMAMP
 
         }
 
-        private void WaitForApacheChild(string p, int ProcID)
+        private void WaitForApacheChild(string processName, int ProcID)
         {
             // Polls up to 10 times at one second, giving Apache about 10 seconds to spawn its
             // child.
