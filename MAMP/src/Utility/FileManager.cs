@@ -28,8 +28,7 @@ namespace MAMP.Utility {
       // told apart.
       try {
         using (StreamReader reader = new StreamReader(filename)) {
-          String text = reader.ReadToEnd();
-          return text;
+          return reader.ReadToEnd();
         }
       } catch (Exception e) {
       }
@@ -202,13 +201,11 @@ namespace MAMP.Utility {
 
     public static string GetSystemDrive() {
       // Returns the root of the Windows folder, for example "C:\".
-      string systemdrive = Path.GetPathRoot(Environment.GetEnvironmentVariable("SystemRoot"));
-      return systemdrive;
+      return Path.GetPathRoot(Environment.GetEnvironmentVariable("SystemRoot"));
     }
 
     public static string GetWindowsDirectory() {
-      string windir = Environment.GetEnvironmentVariable("windir");
-      return windir;
+      return Environment.GetEnvironmentVariable("windir");
     }
 
     public static bool CopyFile(string sourcefile, string destfile, bool overwrite) {
@@ -216,7 +213,6 @@ namespace MAMP.Utility {
         File.Copy(sourcefile, destfile, overwrite);
         return true;
       } catch (Exception ex) {
-        ex.Message.ToString();
       }
 
       return false;
@@ -270,8 +266,7 @@ namespace MAMP.Utility {
     public static string CleanConfigFileTextFromExccess(string text) {
       // The non-greedy match removes each MAMP_..._MAMP marker on its own. "." does not match a
       // newline, so a marker never spans lines.
-      string newtext = System.Text.RegularExpressions.Regex.Replace(text, @"MAMP_(.*?)_MAMP", String.Empty);
-      return newtext;
+      return System.Text.RegularExpressions.Regex.Replace(text, @"MAMP_(.*?)_MAMP", String.Empty);
     }
 
     //Code to check sites and create if not exist
@@ -311,7 +306,6 @@ namespace MAMP.Utility {
           return true;
         }
       } catch (Exception ex) {
-        ex.Message.ToString();
       }
 
       return false;
@@ -326,7 +320,6 @@ namespace MAMP.Utility {
           return true;
         }
       } catch (Exception ex) {
-        ex.Message.ToString();
       }
 
       return false;
@@ -494,12 +487,12 @@ namespace MAMP.Utility {
       return sb.ToString();
     }
 
-    public static List<string> GetAllFileNamesFromDirectory(string sourcedir) {
+    public static List<string> GetAllDirectoryNamesFromDirectory(string sourcedir) {
       List<string> result = new List<string>();
 
       foreach (string dir in Directory.GetDirectories(sourcedir)) {
-        string filename = Path.GetFileName(dir);
-        result.Add(filename);
+        string dirname = Path.GetFileName(dir);
+        result.Add(dirname);
       }
 
       return result;
@@ -509,9 +502,9 @@ namespace MAMP.Utility {
       List<string> result = new List<string>();
 
       try {
-        foreach (string dir in Directory.GetFiles(sourcedir, filemask)) {
+        foreach (string file in Directory.GetFiles(sourcedir, filemask)) {
 
-          string filename = Path.GetFileName(dir);
+          string filename = Path.GetFileName(file);
           result.Add(filename);
         }
       } catch (Exception e) {
@@ -521,9 +514,9 @@ namespace MAMP.Utility {
           testOnlyOnceMySQLPIDFileException = false;
 
           SimpleLogger.Add2LogDirectly("Error in GetAllFileNamesFromDirectoryWithFileMask.");
-          ICollection<string> Exceptions = FileManager.GetAllMessagesFromExceptionAndInnerException(e);
-          foreach (string ex in Exceptions) {
-            SimpleLogger.Add2LogDirectly(ex);
+          ICollection<string> messages = FileManager.GetAllMessagesFromExceptionAndInnerException(e);
+          foreach (string message in messages) {
+            SimpleLogger.Add2LogDirectly(message);
           }
         }
       }
@@ -533,31 +526,31 @@ namespace MAMP.Utility {
 
     public static Dictionary<double, string> PHPVersionsFromDirectory(bool descending) {
       //read directory names from the php dir in bin
-      List<string> allfiles = GetAllFileNamesFromDirectory((Settings.GetBaseMampPath() + @"bin\php\"));
+      List<string> alldirs = GetAllDirectoryNamesFromDirectory(Settings.GetBaseMampPath() + @"bin\php\");
 
-      SimpleLogger.Add2LogDirectly("GetAllFileNamesFromDirectory count:" + allfiles.Count.ToString());
+      SimpleLogger.Add2LogDirectly("GetAllDirectoryNamesFromDirectory count:" + alldirs.Count.ToString());
 
       Dictionary<double, string> PHPVerionsDict = new Dictionary<double, string>();
 
       OSDetails osversion = MAMP.Helpers.SytemInformation.GetOSDetails();
 
-      foreach (string dir in allfiles) {
+      foreach (string dir in alldirs) {
         //for 5.3, 5.4 we need to filter based on length
         // anything greater than 3 and ending with a \d
         if (dir.StartsWith("php") && dir.Length > 3 && Char.IsNumber(Char.Parse(dir.Substring((dir.Length - 1), 1)))) {
           // The fourth character must be a digit, so "phpX..." names are skipped and "php5..."
           // names are kept.
-          string num = dir.Substring(3, 1);
+          string versionDigit = dir.Substring(3, 1);
           int result = 0;
-          bool success = Int32.TryParse(num, out result);
+          bool success = Int32.TryParse(versionDigit, out result);
           if (success) {
 
             // A trailing ".ini" part is cut off before parsing; IndexOf returns -1 when it is
             // absent, so the whole name is used.
-            int doExtension = dir.IndexOf(".ini");
+            int iniIndex = dir.IndexOf(".ini");
             String versiontext = "";
-            if (doExtension > 0) {
-              versiontext = dir.Substring(0, doExtension);
+            if (iniIndex > 0) {
+              versiontext = dir.Substring(0, iniIndex);
             } else {
               versiontext = dir;
             }
@@ -579,10 +572,10 @@ namespace MAMP.Utility {
               } else if (c == ".") {
                 //ignore
               } else {
-                int isnumber = 0;
-                bool isnum = Int32.TryParse(c, out isnumber);
+                int digit = 0;
+                bool isnum = Int32.TryParse(c, out digit);
                 if (isnum) {
-                  minor = isnumber.ToString() + minor;
+                  minor = digit.ToString() + minor;
                 }
               }
             }
@@ -599,7 +592,7 @@ namespace MAMP.Utility {
 
             string finalven = minor + "." + major;
 
-            SimpleLogger.Add2LogDirectly("final string:" + finalven.ToString());
+            SimpleLogger.Add2LogDirectly("final string:" + finalven);
 
             //add to dictionary
 
@@ -681,36 +674,34 @@ namespace MAMP.Utility {
     }
 
     public static string GetMAMPFileVersion(Assembly assemb) {
-      string dtafile = null;
+      string versionText = null;
       if (assemb != null) {
         FileVersionInfo version = FileVersionInfo.GetVersionInfo(assemb.Location);
-        dtafile = String.Format("{0}.{1}.{2}", version.FileMajorPart.ToString(), version.FileMinorPart.ToString(), version.FileBuildPart.ToString());
+        versionText = String.Format("{0}.{1}.{2}", version.FileMajorPart.ToString(), version.FileMinorPart.ToString(), version.FileBuildPart.ToString());
       }
 
-      return dtafile;
+      return versionText;
     }
 
     public static double GetMAMPFileVersionAsDouble(Assembly assemb) {
-      string dtafile = null;
+      string versionText = null;
       if (assemb != null) {
         FileVersionInfo version = FileVersionInfo.GetVersionInfo(assemb.Location);
-        dtafile = String.Format("{0}.{1}{2}", version.FileMajorPart.ToString(), version.FileMinorPart.ToString(), version.FileBuildPart.ToString("00"));
+        versionText = String.Format("{0}.{1}{2}", version.FileMajorPart.ToString(), version.FileMinorPart.ToString(), version.FileBuildPart.ToString("00"));
       }
 
       CultureInfo cultureen = new CultureInfo("en");
-      var number = System.Convert.ToDouble(dtafile, cultureen);
-
-      return number;
+      return System.Convert.ToDouble(versionText, cultureen);
     }
 
     public static string GetMAMPBuildVersion(Assembly assemb) {
-      string dtafile = null;
+      string versionText = null;
       if (assemb != null) {
         FileVersionInfo version = FileVersionInfo.GetVersionInfo(assemb.Location);
-        dtafile = String.Format("{0}.{1}.{2}.{3}", version.FileMajorPart.ToString(), version.FileMinorPart.ToString(), version.FileBuildPart.ToString(), version.FilePrivatePart.ToString());
+        versionText = String.Format("{0}.{1}.{2}.{3}", version.FileMajorPart.ToString(), version.FileMinorPart.ToString(), version.FileBuildPart.ToString(), version.FilePrivatePart.ToString());
       }
 
-      return dtafile;
+      return versionText;
     }
 
     public static bool ReadFileAndConvertToInt(string path, out int number) {
@@ -719,8 +710,7 @@ namespace MAMP.Utility {
       if (!String.IsNullOrEmpty(text)) {
         // TryParse sets number to 0 when the text is not an integer; -1 remains only when the file
         // is missing, empty or unreadable.
-        bool isnum = Int32.TryParse(text, out number);
-        return isnum;
+        return Int32.TryParse(text, out number);
       }
 
       return false;
@@ -889,72 +879,72 @@ namespace MAMP.Utility {
     }
 
     public static ICollection<string> GetAllMessagesFromExceptionAndInnerException(Exception e) {
-      ICollection<string> GetAllExceptions = new System.Collections.Generic.List<string>();
+      ICollection<string> messages = new System.Collections.Generic.List<string>();
 
       if (e != null) {
-        GetAllExceptions.Add("Main Exception:");
+        messages.Add("Main Exception:");
         if (e.Message != null) {
-          GetAllExceptions.Add(e.Message.ToString());
+          messages.Add(e.Message);
         }
         if (e.StackTrace != null) {
-          GetAllExceptions.Add(e.StackTrace.ToString());
+          messages.Add(e.StackTrace);
         }
         if (e.InnerException != null) {
-          GetAllExceptions.Add("InnerException Exception:");
+          messages.Add("InnerException Exception:");
           if (e.InnerException.Message != null) {
-            GetAllExceptions.Add(e.InnerException.Message.ToString());
+            messages.Add(e.InnerException.Message);
           }
           if (e.InnerException.StackTrace != null) {
-            GetAllExceptions.Add(e.InnerException.StackTrace.ToString());
+            messages.Add(e.InnerException.StackTrace);
           }
         }
       }
 
-      return GetAllExceptions;
+      return messages;
     }
 
     public static string GetAllMessagesFromExceptionAndInnerExceptionAsString(Exception e) {
-      StringBuilder GetAllExceptions = new StringBuilder();
+      StringBuilder allMessages = new StringBuilder();
 
       try {
         ICollection<string> RawMessages = GetAllMessagesFromExceptionAndInnerExceptionRaw(e);
 
         if (RawMessages != null) {
           foreach (var message in RawMessages) {
-            GetAllExceptions.AppendLine(message);
+            allMessages.AppendLine(message);
           }
         }
 
       } catch (Exception ex) {
-        GetAllExceptions.AppendLine("Error - Could not retreive exception metadata.");
+        allMessages.AppendLine("Error - Could not retreive exception metadata.");
       }
 
-      return GetAllExceptions.ToString();
+      return allMessages.ToString();
     }
 
     public static ICollection<string> GetAllMessagesFromExceptionAndInnerExceptionRaw(Exception e) {
-      ICollection<string> GetAllExceptions = new System.Collections.Generic.List<string>();
+      ICollection<string> messages = new System.Collections.Generic.List<string>();
 
       if (e != null) {
-        GetAllExceptions.Add("Main Exception:");
+        messages.Add("Main Exception:");
         if (e.Message != null) {
-          GetAllExceptions.Add(e.Message.ToString());
+          messages.Add(e.Message);
         }
         if (e.StackTrace != null) {
-          GetAllExceptions.Add(e.StackTrace.ToString());
+          messages.Add(e.StackTrace);
         }
         if (e.InnerException != null) {
-          GetAllExceptions.Add("InnerException Exception:");
+          messages.Add("InnerException Exception:");
           if (e.InnerException.Message != null) {
-            GetAllExceptions.Add(e.InnerException.Message.ToString());
+            messages.Add(e.InnerException.Message);
           }
           if (e.InnerException.StackTrace != null) {
-            GetAllExceptions.Add(e.InnerException.StackTrace.ToString());
+            messages.Add(e.InnerException.StackTrace);
           }
         }
       }
 
-      return GetAllExceptions;
+      return messages;
     }
 
     /// <summary>
