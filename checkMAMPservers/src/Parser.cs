@@ -206,8 +206,7 @@ namespace checkMAMPservers
             //check if name is valid
             if(phpName.StartsWith("php"))
             {
-                string tmpname = phpName.Substring(3, phpName.Length - 3);
-                return tmpname;
+                return phpName.Substring(3, phpName.Length - 3);
             }
             // Any name that does not start with lowercase "php" ends up here, including an empty
             // string.
@@ -239,7 +238,7 @@ namespace checkMAMPservers
             {
                 // The outer match includes the newline and the keyword, so the digits are pulled
                 // out again here.
-                Match m2 = Regex.Match(m.Value.ToString(),@"(\d+)");
+                Match m2 = Regex.Match(m.Value,@"(\d+)");
                 if (m2.Success)
                 {
                     try
@@ -250,11 +249,8 @@ namespace checkMAMPservers
                         int porttmp = int.Parse(m2.Value);
                         return porttmp.ToString();
                     }
-                    catch (Exception eparse)
+                    catch (Exception)
                     {
-
-                       string m3 = eparse.Message.ToString();
-                      
                     }
                 }
             }
@@ -272,7 +268,7 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.mysqlConfText, @"[\r\n]port		= +([0-9]+)");
             if(m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), @"(\d+)");
+                Match m2 = Regex.Match(m.Value, @"(\d+)");
                 if (m2.Success)
                 {
                     try
@@ -280,11 +276,8 @@ namespace checkMAMPservers
                         int porttmp = int.Parse(m2.Value);
                         return porttmp.ToString();
                     }
-                    catch (Exception eparse)
+                    catch (Exception)
                     {
-
-                        string m3 = eparse.Message.ToString();
-
                     }
                 }
 
@@ -319,13 +312,13 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
+                    string oldPath = m2.Value.Replace("\"", "");
                     // This replaces every occurrence of the old path anywhere in the Apache text,
                     // not only on the ErrorLog line.
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
                 }
             }
         }
@@ -338,11 +331,11 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
                 }
             }
         }
@@ -361,7 +354,7 @@ namespace checkMAMPservers
             {
                 // The dots in this pattern match any character. Only the first version-shaped
                 // token in the folder path is returned.
-                Match m2 = Regex.Match(m.Value.ToString(), @"php[56].[0123456789].[0123456789]+");
+                Match m2 = Regex.Match(m.Value, @"php[56].[0123456789].[0123456789]+");
                 if (m2.Success)
                 {
                     return m2.Value;
@@ -379,11 +372,10 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
-                    return cleandocroot;
+                    return m2.Value.Replace("\"", "");
                 }
             }
             return string.Empty;
@@ -399,11 +391,10 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
-                    return cleandocroot;
+                    return m2.Value.Replace("\"", "");
                 }
             }
             return string.Empty;
@@ -415,11 +406,10 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
-                    return cleandocroot;
+                    return m2.Value.Replace("\"", "");
                 }
             }
             return string.Empty;
@@ -434,11 +424,10 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
-                    return cleandocroot;
+                    return m2.Value.Replace("\"", "");
                 }
             }
             return string.Empty;
@@ -450,11 +439,10 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
-                    return cleandocroot;
+                    return m2.Value.Replace("\"", "");
                 }
             }
             return string.Empty;
@@ -464,7 +452,7 @@ namespace checkMAMPservers
         /// Get the php cache version
         /// </summary>
         /// <returns></returns>
-        public checkMAMPservers.Parser.phpCaches GetCacheversion()
+        public phpCaches GetCacheversion()
         {
             // The checks run in a fixed order, and the first enabled extension wins. A
             // ";extension" line is skipped because the lookbehind needs a newline right before
@@ -472,26 +460,26 @@ namespace checkMAMPservers
             // a single character followed by "dll".
             Match m = Regex.Match(this.phpConfText, "(?<=[\\r\\n]extension=php_)apc(?=.dll)");
             if (m.Success)
-                return checkMAMPservers.Parser.phpCaches.apc;
+                return phpCaches.apc;
 
             
             m = Regex.Match(this.phpConfText, "(?<=[\\r\\n]extension=php_)apcu(?=.dll)");
             if (m.Success)
-                return checkMAMPservers.Parser.phpCaches.apcu;
+                return phpCaches.apcu;
 
             m = Regex.Match(this.phpConfText, "(?<=[\\r\\n]extension=php_)eaccelerator(?=.dll)");
             if (m.Success)
-                return checkMAMPservers.Parser.phpCaches.eaccelerator;
+                return phpCaches.eaccelerator;
 
             m = Regex.Match(this.phpConfText, "(?<=[\\r\\n]extension=php_)xcache(?=.dll)");
             if (m.Success)
-                return checkMAMPservers.Parser.phpCaches.xcache;
+                return phpCaches.xcache;
 
             m = Regex.Match(this.phpConfText, "(?<=[\\r\\n]zend_extension=php_)opcache(?=.dll)");
             if (m.Success)
-                return checkMAMPservers.Parser.phpCaches.opcache;
+                return phpCaches.opcache;
             // This is returned when none of the five cache lines is active.
-            return checkMAMPservers.Parser.phpCaches.nocache;
+            return phpCaches.nocache;
         }
 
         public string GetCacheName()
@@ -544,11 +532,10 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.NginxConfText, pattern_exp);
             if(m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^]]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^]]*\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", string.Empty);
-                    return cleandocroot;
+                    return m2.Value.Replace("\"", string.Empty);
                 }
             }
             return string.Empty;
@@ -565,8 +552,7 @@ namespace checkMAMPservers
                 string port = m.Value.Replace(Constants.NginxPortListen, string.Empty);
                 port = port.Replace("default_server;", string.Empty);
                 port = port.Replace(" ", string.Empty);
-                int nginxport = int.Parse(port);
-                return nginxport;
+                return int.Parse(port);
             }
             // A missing or unmatched listen line is reported as an exception, unlike the other
             // Nginx getters, which return an empty string.
@@ -623,11 +609,9 @@ namespace checkMAMPservers
                 {
                     alias_coll.Add(match.Value);
                 }
-                catch (Exception eaddtolist)
+                catch (Exception)
                 {
                     //just skip adding, no need for else
-                    string tmpmessage = eaddtolist.Message;
-                    string tmpmessage2 = tmpmessage;
                 }
             }
 
@@ -648,11 +632,9 @@ namespace checkMAMPservers
                 {
                     alias_coll.Add(match.Value);
                 }
-                catch (Exception eaddtolist)
+                catch (Exception)
                 {
                     //just skip adding, no need for else
-                    string tmpmessage = eaddtolist.Message;
-                    string tmpmessage2 = tmpmessage;
                 }
             }
 
@@ -667,16 +649,16 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                string cleandocroot = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    cleandocroot = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                     this.apacheConfText = this.apacheConfText.Replace(m.Value, "\r\nDocumentRoot \"" + newdocroot + "\"");
                     // The matching <Directory> block is renamed too, so its settings stay attached
                     // to the new root. This only happens for an exact text match of the old quoted
                     // path.
-                    this.apacheConfText = this.apacheConfText.Replace("<Directory \"" + cleandocroot + "\">", "<Directory \"" + newdocroot + "\">");
+                    this.apacheConfText = this.apacheConfText.Replace("<Directory \"" + oldPath + "\">", "<Directory \"" + newdocroot + "\">");
                 }
                 // Returns true whenever the DocumentRoot line exists, even if no quoted value was
                 // replaced.
@@ -691,11 +673,11 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                string cleandocroot = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    cleandocroot = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                 }
                 // Only the ServerRoot line itself is rewritten. Other paths that contain the old
                 // root are left unchanged.
@@ -739,11 +721,11 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.phpConfText, pattern_exp);
             if (m.Success)
             {
-                string cleandocroot = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    cleandocroot = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                     this.phpConfText = this.phpConfText.Replace(m.Value, "\r\nerror_log = \"" + root + "\"");
                 }
                 return true;
@@ -758,11 +740,11 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.phpConfText, pattern_exp);
             if (m.Success)
             {
-                string cleandocroot = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    cleandocroot = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                     this.phpConfText = this.phpConfText.Replace(m.Value, "\r\nextension_dir = \"" + root + "\"");
                 }
                 return true;
@@ -777,11 +759,11 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.phpConfText, pattern_exp);
             if (m.Success)
             {
-                string cleandocroot = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    cleandocroot = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                     this.phpConfText = this.phpConfText.Replace(m.Value, "\r\nsession.save_path=\"" + root + "\"");
                 }
                 return true;
@@ -853,7 +835,7 @@ namespace checkMAMPservers
 
                 // The line is only rewritten when the current path contains a version-shaped
                 // token.
-                Match m2 = Regex.Match(m.Value.ToString(), @"php[56].[0123456789].[0123456789]+");
+                Match m2 = Regex.Match(m.Value, @"php[56].[0123456789].[0123456789]+");
                 if (m2.Success)
                 {
                     this.apacheConfText = this.apacheConfText.Replace(currentconfigstring, nextconfigstring);
@@ -869,34 +851,34 @@ namespace checkMAMPservers
             {
                 // The new ini path is conf\<phpver>\php.ini under the base path, matching the
                 // layout the constructor reads from.
-                string currentconfigstring2 = "PHPIniDir \"" + Settings.GetBaseMampPath() + @"conf\" + phpver + "\\php.ini\"";
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                string nextconfigstring = "PHPIniDir \"" + Settings.GetBaseMampPath() + @"conf\" + phpver + "\\php.ini\"";
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
                     string currentconfigstring = "PHPIniDir " + m2.Value;
-                    this.apacheConfText = this.apacheConfText.Replace(currentconfigstring, currentconfigstring2);
+                    this.apacheConfText = this.apacheConfText.Replace(currentconfigstring, nextconfigstring);
                 }
             }
         }
 
         public void writeCacheToPHPIni(string caheName)
         {
-            checkMAMPservers.Parser.phpCaches currentCache = checkMAMPservers.Parser.phpCaches.nocache;
+            phpCaches currentCache = phpCaches.nocache;
             // Matching is case-insensitive. Any other name, empty included, leaves nocache
             // selected, which comments out all five lines.
             if (caheName.ToLower() == "apc")
-                currentCache = checkMAMPservers.Parser.phpCaches.apc;
+                currentCache = phpCaches.apc;
             else if (caheName.ToLower() == "apcu")
-                currentCache = checkMAMPservers.Parser.phpCaches.apcu;
+                currentCache = phpCaches.apcu;
             else if (caheName.ToLower() == "eaccelerator")
-                currentCache = checkMAMPservers.Parser.phpCaches.eaccelerator;
+                currentCache = phpCaches.eaccelerator;
             else if (caheName.ToLower() == "xcache")
-                currentCache = checkMAMPservers.Parser.phpCaches.xcache;
+                currentCache = phpCaches.xcache;
             else if (caheName.ToLower() == "opcache")
-                currentCache = checkMAMPservers.Parser.phpCaches.opcache;
+                currentCache = phpCaches.opcache;
 
 
-            if (currentCache == checkMAMPservers.Parser.phpCaches.apc)
+            if (currentCache == phpCaches.apc)
             {
                 // Enabling means removing the leading ';'. Each Contains guard stops an already
                 // commented line from becoming ";;extension...". Because of that guard, if a file
@@ -913,7 +895,7 @@ namespace checkMAMPservers
                     this.phpConfText = this.phpConfText.Replace("zend_extension=php_opcache.dll", ";zend_extension=php_opcache.dll");
 
             }
-            else if (currentCache == checkMAMPservers.Parser.phpCaches.apcu)
+            else if (currentCache == phpCaches.apcu)
             {
                 this.phpConfText = this.phpConfText.Replace(";extension=php_apcu.dll", "extension=php_apcu.dll");
                 if (this.phpConfText.Contains(";extension=php_apc.dll") == false)
@@ -925,7 +907,7 @@ namespace checkMAMPservers
                 if (this.phpConfText.Contains(";zend_extension=php_opcache.dll") == false)
                     this.phpConfText = this.phpConfText.Replace("zend_extension=php_opcache.dll", ";zend_extension=php_opcache.dll");
             }
-            else if (currentCache == checkMAMPservers.Parser.phpCaches.eaccelerator)
+            else if (currentCache == phpCaches.eaccelerator)
             {
                 this.phpConfText = this.phpConfText.Replace(";extension=php_eaccelerator.dll", "extension=php_eaccelerator.dll");
                 if (this.phpConfText.Contains(";extension=php_apc.dll") == false)
@@ -937,7 +919,7 @@ namespace checkMAMPservers
                 if (this.phpConfText.Contains(";zend_extension=php_opcache.dll") == false)
                     this.phpConfText = this.phpConfText.Replace("zend_extension=php_opcache.dll", ";zend_extension=php_opcache.dll");
             }
-            else if (currentCache == checkMAMPservers.Parser.phpCaches.xcache)
+            else if (currentCache == phpCaches.xcache)
             {
                 this.phpConfText = this.phpConfText.Replace(";extension=php_xcache.dll", "extension=php_xcache.dll");
                 if (this.phpConfText.Contains(";extension=php_apc.dll") == false)
@@ -949,7 +931,7 @@ namespace checkMAMPservers
                 if (this.phpConfText.Contains(";zend_extension=php_opcache.dll") == false)
                     this.phpConfText = this.phpConfText.Replace("zend_extension=php_opcache.dll", ";zend_extension=php_opcache.dll");
             }
-            else if (currentCache == checkMAMPservers.Parser.phpCaches.opcache)
+            else if (currentCache == phpCaches.opcache)
             {
                 // opcache is loaded with zend_extension, so its enable and disable strings differ
                 // from the other four.
@@ -985,14 +967,14 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
+                    string oldPath = m2.Value.Replace("\"", "");
                     // Every occurrence of the old alias path in the Apache text is replaced,
                     // including in <Directory> blocks.
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
                 }
             }
         }
@@ -1004,12 +986,12 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
                 }
             }
         }
@@ -1021,12 +1003,12 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
                 }
             }
         }
@@ -1038,12 +1020,12 @@ namespace checkMAMPservers
             Match m = Regex.Match(this.apacheConfText, pattern_exp);
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\\\"[^\\\"]*\\\"");
+                Match m2 = Regex.Match(m.Value, "\\\"[^\\\"]*\\\"");
                 if (m2.Success)
                 {
-                    string cleandocroot = m2.Value.Replace("\"", "");
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
-                    this.apacheConfText = this.apacheConfText.Replace(cleandocroot, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
+                    this.apacheConfText = this.apacheConfText.Replace(oldPath, root);
                 }
             }
         }

@@ -195,8 +195,7 @@ namespace MAMP.Utility
             // throws.
             if (phpName.StartsWith("php"))
             {
-                string res = phpName.Substring(3, phpName.Length - 3);
-                return res;
+                return phpName.Substring(3, phpName.Length - 3);
             }
             else
             {
@@ -209,9 +208,9 @@ namespace MAMP.Utility
 /// </summary>
         public bool IsCurrentMAMPPathValid()
         {
-            string res = GetServerRootFromConf();
+            string serverRoot = GetServerRootFromConf();
             // ServerRoot must begin with the base path. The comparison ignores case.
-            if (res.ToUpper().StartsWith(Settings.GetBaseMampPath().ToUpper()))
+            if (serverRoot.ToUpper().StartsWith(Settings.GetBaseMampPath().ToUpper()))
             {
                 return true;
             }
@@ -230,7 +229,7 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match mnum = Regex.Match(m.Value.ToString(), @"(\d+)");
+                Match mnum = Regex.Match(m.Value, @"(\d+)");
                 if (mnum.Success)
                 {
                     try
@@ -240,9 +239,8 @@ namespace MAMP.Utility
                         int prt = int.Parse(mnum.Value);
                         return prt.ToString();
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
-                        e.Message.ToString();
                     }
                 }
             }
@@ -260,7 +258,7 @@ namespace MAMP.Utility
             Match m = Regex.Match(mysqlConfText, "[\\r\\n]port\t\t= +([0-9]+)");
             if (m.Success)
             {
-                Match mnum = Regex.Match(m.Value.ToString(), @"(\d+)");
+                Match mnum = Regex.Match(m.Value, @"(\d+)");
                 if (mnum.Success)
                 {
                     try
@@ -268,9 +266,8 @@ namespace MAMP.Utility
                         int prt = int.Parse(mnum.Value);
                         return prt.ToString();
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
-                        e.Message.ToString();
                     }
                 }
             }
@@ -282,14 +279,14 @@ namespace MAMP.Utility
         /// </summary>
         public string GetMySQLDataDirFromConf()
         {
-            string pattern1 = @"datadir = ";
+            string pattern = @"datadir = ";
             // "." stops at "\n" but not at "\r", which is why "\r" is stripped below. Only the
             // first datadir line is used.
-            Match m = Regex.Match(mysqlConfText, pattern1 + @".*");
+            Match m = Regex.Match(mysqlConfText, pattern + @".*");
             if (m.Success == true)
             {
                 string res = m.Value;
-                res = res.Replace(pattern1, string.Empty);
+                res = res.Replace(pattern, string.Empty);
                 res = res.Replace(" ", string.Empty);
                 res = res.Replace("\r", string.Empty);
                 res = res.Replace("\n", string.Empty);
@@ -311,11 +308,11 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    apacheConfText = apacheConfText.Replace(doc, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
                 }
             }
 
@@ -328,13 +325,13 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
                     // The new path is written as given, with no slash conversion. As above, every
                     // occurrence of the old text in the file is replaced.
-                    string doc = m2.Value.Replace("\"", "");
-                    apacheConfText = apacheConfText.Replace(doc, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
                 }
             }
         }
@@ -350,7 +347,7 @@ namespace MAMP.Utility
             {
                 // The first digit must be 5 to 9. Each "." matches any character, and the last
                 // group takes one or more digits, so "php7.4.12" matches in full.
-                Match m2 = Regex.Match(m.Value.ToString(), @"php[56789].[0123456789].[0123456789]+");
+                Match m2 = Regex.Match(m.Value, @"php[56789].[0123456789].[0123456789]+");
 
                 if (m2.Success)
                     return m2.Value;
@@ -371,12 +368,11 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
 
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    return doc;
+                    return m2.Value.Replace("\"", "");
                 }
             }
             return string.Empty;
@@ -389,12 +385,11 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
 
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    return doc;
+                    return m2.Value.Replace("\"", "");
                 }
 
             }
@@ -408,12 +403,11 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
 
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    return doc;
+                    return m2.Value.Replace("\"", "");
                 }
             }
             return string.Empty;
@@ -426,12 +420,11 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
 
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    return doc;
+                    return m2.Value.Replace("\"", "");
                 }
             }
             return string.Empty;
@@ -444,12 +437,11 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
 
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    return doc;
+                    return m2.Value.Replace("\"", "");
                 }
             }
             return string.Empty;
@@ -550,11 +542,10 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^]]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^]]*\"");
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", System.String.Empty);
-                    return doc;
+                    return m2.Value.Replace("\"", string.Empty);
                 }
             }
             return string.Empty;
@@ -572,13 +563,12 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                string val = m.Value.Replace(Constants.NginxPortListen, System.String.Empty);
-                val = val.Replace("default_server;", System.String.Empty);
-                val = val.Replace(" ", System.String.Empty);
+                string val = m.Value.Replace(Constants.NginxPortListen, string.Empty);
+                val = val.Replace("default_server;", string.Empty);
+                val = val.Replace(" ", string.Empty);
                 // Everything between the prefix and the marker must be digits once spaces are
                 // removed, or int.Parse throws FormatException. No match throws as well.
-                int prt = int.Parse(val);
-                return prt;
+                return int.Parse(val);
             }
             throw new Exception("Port number was not correct in config file.");
         }
@@ -687,13 +677,13 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                string doroldc = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    doroldc = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                     apacheConfText = apacheConfText.Replace(m.Value, "\r\nDocumentRoot \"" + newdocroot + "\"");
-                    apacheConfText = apacheConfText.Replace("<Directory \"" + doroldc + "\">", "<Directory \"" + newdocroot + "\">");
+                    apacheConfText = apacheConfText.Replace("<Directory \"" + oldPath + "\">", "<Directory \"" + newdocroot + "\">");
                 }
                 // Returns true whenever the DocumentRoot line exists.
                 return true;
@@ -711,13 +701,13 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                string doroldc = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    doroldc = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                 }
-                // Only the ServerRoot line itself is rewritten. doroldc is not used afterwards.
+                // Only the ServerRoot line itself is rewritten. oldPath is not used afterwards.
                 apacheConfText = apacheConfText.Replace(m.Value, "\r\nServerRoot \"" + root + "\"");
                 return true;
             }
@@ -765,11 +755,11 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                string doroldc = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    doroldc = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                     phpConfText = phpConfText.Replace(m.Value, "\r\nerror_log = \"" + root + "\"");
                 }
                 return true;
@@ -788,11 +778,11 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                string doroldc = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    doroldc = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                     phpConfText = phpConfText.Replace(m.Value, "\r\nextension_dir = \"" + root + "\"");
                 }
                 return true;
@@ -812,11 +802,11 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                string doroldc = string.Empty;
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                string oldPath = string.Empty;
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    doroldc = m2.Value.Replace("\"", "");
+                    oldPath = m2.Value.Replace("\"", "");
                     phpConfText = phpConfText.Replace(m.Value, "\r\nsession.save_path=\"" + root + "\"");
                 }
                 return true;
@@ -914,7 +904,7 @@ namespace MAMP.Utility
 
                 //replace php version in current line with the new
                 // one which is supplied...
-                Match m2 = Regex.Match(m.Value.ToString(), @"php[56789].[0123456789].[0123456789]+");
+                Match m2 = Regex.Match(m.Value, @"php[56789].[0123456789].[0123456789]+");
                 if (m2.Success)
                 {
                     SimpleLogger.Add2LogDirectly("Replacing following php version: " + m2.Value);
@@ -945,7 +935,7 @@ namespace MAMP.Utility
             {
                 string newval = @"PHPIniDir " + "\"" + Settings.GetBaseMampPath() + "conf\\" + phpver + "\\php.ini\"";
 
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
                     string oldval = @"PHPIniDir " + m2.Value;
@@ -979,9 +969,9 @@ namespace MAMP.Utility
             // For example, a base of "C:\MAMP\" and "php7.4.1" end up as
             // "C:/MAMP/bin/php/php7.4.1". Excess backslashes are collapsed before they are turned
             // into slashes.
-            string assemblyloc = Settings.GetBaseMampPath() + "bin\\php\\" + phpver;
-            assemblyloc = FileManager.ClearExcessBackSlashes(assemblyloc);
-            assemblyloc = FileManager.ChangeBackSlashToSlash(assemblyloc);
+            string phpFolder = Settings.GetBaseMampPath() + "bin\\php\\" + phpver;
+            phpFolder = FileManager.ClearExcessBackSlashes(phpFolder);
+            phpFolder = FileManager.ChangeBackSlashToSlash(phpFolder);
 
             Match m = Regex.Match(apacheConfText, regexstring);
             if (m.Success)
@@ -1001,9 +991,9 @@ namespace MAMP.Utility
                     sb.AppendLine(@"#");
                     sb.AppendLine(@"# Additional libraries");
                     sb.AppendLine(@"#");
-                    sb.AppendLine("LoadFile " + "\"" + assemblyloc + "/libeay32.dll\"");
-                    sb.AppendLine("LoadFile " + "\"" + assemblyloc + "/ssleay32.dll\"");
-                    sb.AppendLine("LoadFile " + "\"" + assemblyloc + "/libssh2.dll\"");
+                    sb.AppendLine("LoadFile " + "\"" + phpFolder + "/libeay32.dll\"");
+                    sb.AppendLine("LoadFile " + "\"" + phpFolder + "/ssleay32.dll\"");
+                    sb.AppendLine("LoadFile " + "\"" + phpFolder + "/libssh2.dll\"");
                     sb.AppendLine("# End Additional libraries");
                     sb.AppendLine("#");
                 }
@@ -1043,25 +1033,25 @@ namespace MAMP.Utility
         /// </summary>        
         public void writeCacheToPHPIni(string caheName)
         {
-            phpCaches pc = phpCaches.nocache;
+            phpCaches currentCache = phpCaches.nocache;
 
             // Names are compared without case. Any other name, including "nocache", falls to the
             // last branch, which comments out every cache.
             if (caheName.ToLower() == "apc")
-                pc = phpCaches.apc;
+                currentCache = phpCaches.apc;
             else if (caheName.ToLower() == "apcu")
-                pc = phpCaches.apcu;
+                currentCache = phpCaches.apcu;
             else if (caheName.ToLower() == "eaccelerator")
-                pc = phpCaches.eaccelerator;
+                currentCache = phpCaches.eaccelerator;
             else if (caheName.ToLower() == "xcache")
-                pc = phpCaches.xcache;
+                currentCache = phpCaches.xcache;
             else if (caheName.ToLower() == "opcache")
-                pc = phpCaches.opcache;
+                currentCache = phpCaches.opcache;
 
             // The chosen cache is enabled by removing its ";". Each other cache is commented out
             // only if the file has no commented copy of it yet, so a second ";" is never added.
             // The check covers the whole file, not the single line.
-            if (pc == phpCaches.apc)
+            if (currentCache == phpCaches.apc)
             {
                 phpConfText = phpConfText.Replace(";extension=php_apc.dll", "extension=php_apc.dll");
 
@@ -1082,7 +1072,7 @@ namespace MAMP.Utility
                     phpConfText = phpConfText.Replace("zend_extension=php_opcache.dll", ";zend_extension=php_opcache.dll");
                 }
             }
-            else if (pc == phpCaches.apcu)
+            else if (currentCache == phpCaches.apcu)
             {
                 phpConfText = phpConfText.Replace(";extension=php_apcu.dll", "extension=php_apcu.dll");
 
@@ -1103,7 +1093,7 @@ namespace MAMP.Utility
                     phpConfText = phpConfText.Replace("zend_extension=php_opcache.dll", ";zend_extension=php_opcache.dll");
                 }
             }
-            else if (pc == phpCaches.eaccelerator)
+            else if (currentCache == phpCaches.eaccelerator)
             {
                 phpConfText = phpConfText.Replace(";extension=php_eaccelerator.dll", "extension=php_eaccelerator.dll");
 
@@ -1124,7 +1114,7 @@ namespace MAMP.Utility
                     phpConfText = phpConfText.Replace("zend_extension=php_opcache.dll", ";zend_extension=php_opcache.dll");
                 }
             }
-            else if (pc == phpCaches.xcache)
+            else if (currentCache == phpCaches.xcache)
             {
                 phpConfText = phpConfText.Replace(";extension=php_xcache.dll", "extension=php_xcache.dll");
 
@@ -1145,7 +1135,7 @@ namespace MAMP.Utility
                     phpConfText = phpConfText.Replace("zend_extension=php_opcache.dll", ";zend_extension=php_opcache.dll");
                 }
             }
-            else if (pc == phpCaches.opcache)
+            else if (currentCache == phpCaches.opcache)
             {
                 // Opcache is switched as a zend_extension line. The others are extension lines.
                 phpConfText = phpConfText.Replace(";zend_extension=php_opcache.dll", "zend_extension=php_opcache.dll");
@@ -1203,12 +1193,12 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    apacheConfText = apacheConfText.Replace(doc, root);
-                    apacheConfText = apacheConfText.Replace(doc, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
                 }
             }
 
@@ -1222,12 +1212,12 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    apacheConfText = apacheConfText.Replace(doc, root);
-                    apacheConfText = apacheConfText.Replace(doc, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
                 }
             }
         }
@@ -1240,12 +1230,12 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    apacheConfText = apacheConfText.Replace(doc, root);
-                    apacheConfText = apacheConfText.Replace(doc, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
                 }
             }
         }
@@ -1258,12 +1248,12 @@ namespace MAMP.Utility
 
             if (m.Success)
             {
-                Match m2 = Regex.Match(m.Value.ToString(), "\"[^\"]*\"");
+                Match m2 = Regex.Match(m.Value, "\"[^\"]*\"");
                 if (m2.Success)
                 {
-                    string doc = m2.Value.Replace("\"", "");
-                    apacheConfText = apacheConfText.Replace(doc, root);
-                    apacheConfText = apacheConfText.Replace(doc, root);
+                    string oldPath = m2.Value.Replace("\"", "");
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
+                    apacheConfText = apacheConfText.Replace(oldPath, root);
                 }
             }
         }
@@ -1338,8 +1328,8 @@ namespace MAMP.Utility
         public bool DoesPHPVersionSetInConfigExists()
         {
             // With no module line, this checks the bin\php folder itself.
-            string phpVersion = Settings.GetBaseMampPath() + "bin\\php\\" + GetPHPversion();
-            if (FileManager.DoesDirectoryContainFiles(phpVersion))
+            string fullPhpPath = Settings.GetBaseMampPath() + "bin\\php\\" + GetPHPversion();
+            if (FileManager.DoesDirectoryContainFiles(fullPhpPath))
                 return true;
             return false;
         }
