@@ -73,17 +73,17 @@ namespace MAMP {
 
             if( e.Exception != null ) {
                 SimpleLogger.Add2LogDirectly(mampAppErrorLogFile,"\n----Exception------\n");
-                SimpleLogger.Add2LogDirectly(mampAppErrorLogFile,e.Exception.Message.ToString());
+                SimpleLogger.Add2LogDirectly(mampAppErrorLogFile,e.Exception.Message);
             }
             // Reached even when Exception is null, so these checks rely on WPF always supplying
             // one.
             if( e.Exception.InnerException != null ) {
                 SimpleLogger.Add2LogDirectly(mampAppErrorLogFile,"\n----InnerException------\n");
-                SimpleLogger.Add2LogDirectly(mampAppErrorLogFile,e.Exception.InnerException.Message.ToString());
+                SimpleLogger.Add2LogDirectly(mampAppErrorLogFile,e.Exception.InnerException.Message);
             }
             if( e.Exception.StackTrace != null ) {
                 SimpleLogger.Add2LogDirectly(mampAppErrorLogFile,"\n----Stack Trace------\n");
-                SimpleLogger.Add2LogDirectly(mampAppErrorLogFile,e.Exception.StackTrace.ToString());
+                SimpleLogger.Add2LogDirectly(mampAppErrorLogFile,e.Exception.StackTrace);
             }
             e.Handled = false;
         }

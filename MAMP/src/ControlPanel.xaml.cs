@@ -172,9 +172,9 @@ namespace MAMP
         {
             WindowsIdentity user = WindowsIdentity.GetCurrent();
 
-            aw.Add2Log("I", "Checking file access rights:" + user.Name.ToString());
+            aw.Add2Log("I", "Checking file access rights:" + user.Name);
 
-            var fsa = new FileSystemAccessRights(Settings.GetBaseMampPath(), user.Name.ToString());
+            var fsa = new FileSystemAccessRights(Settings.GetBaseMampPath(), user.Name);
 
             // ACLs are changed only when the check finds at least one file without the needed
             // rights.
@@ -219,17 +219,16 @@ namespace MAMP
             }
             catch (Exception ex)
             {
-                string err = ex.Message.ToString();
                 MessageBox.Show("MAMP could not create configuration files for PHP version. Please check your configuration permissions and write rights and try again. MAMP will exit now.", "Saving configuration", MessageBoxButton.OK, MessageBoxImage.Error);
                 aw.Add2Log("E", "MAMP could not create configuration files for PHP version. Please check your configuration permissions and write rights and try again. MAMP will exit now.");
                 if (ex.Message != null)
                 {
-                    aw.Add2Log("E", ex.Message.ToString());
+                    aw.Add2Log("E", ex.Message);
                 }
 
                 if (ex.InnerException != null)
                 {
-                    aw.Add2Log("E", ex.InnerException.Message.ToString());
+                    aw.Add2Log("E", ex.InnerException.Message);
                 }
 
                 // The exception is rethrown so it surfaces as e.Error in RunWorkerCompleted, which
@@ -398,7 +397,7 @@ namespace MAMP
 
                 if (e.Error.Message != null)
                 {
-                    aw.Add2Log("E", e.Error.Message.ToString());
+                    aw.Add2Log("E", e.Error.Message);
                 }
 
                 if (e.Error.InnerException != null)
@@ -455,7 +454,7 @@ namespace MAMP
             catch (Exception ex)
             {
                 aw.Add2Log("E", "Problem with openening registry key.");
-                aw.Add2Log("E", ex.Message.ToString());
+                aw.Add2Log("E", ex.Message);
             }
 
 
@@ -971,7 +970,6 @@ namespace MAMP
         private bool ScanPort(int port)
         {
             string Address = "127.0.0.1";
-            int PortNumber = port;
 
             // The address is a literal, so the first entry is the loopback address itself.
             IPAddress Host = Dns.GetHostAddresses(Address)[0];
@@ -982,7 +980,7 @@ namespace MAMP
                 {
                     Testsock.ReceiveTimeout = 20;
                     //Test if port is open 
-                    Testsock.Connect(Host, PortNumber);
+                    Testsock.Connect(Host, port);
 
 
                     // Reaching this point means the connect succeeded, so something is listening on
@@ -1522,15 +1520,15 @@ namespace MAMP
 
             if (exc.Message != null)
             {
-                aw.Add2Log("E", "Exception message:" + exc.Message.ToString());
+                aw.Add2Log("E", "Exception message:" + exc.Message);
             }
 
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
                 aw.Add2Log("E", "Error in starting Apache.");
-                aw.Add2Log("E", exc.Message.ToString());
+                aw.Add2Log("E", exc.Message);
 
-                MessageBox.Show(exc.Message.ToString(), MAMP.Properties.Resources.MAMP_ErrorStart, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                MessageBox.Show(exc.Message, MAMP.Properties.Resources.MAMP_ErrorStart, MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
                 HideLoadingIndicatorUI();
             }));
@@ -1576,12 +1574,12 @@ namespace MAMP
              }
 
             Parser p = new Parser(Settings.GetBaseMampPath() + Constants.apacheconfpath, Settings.GetBaseMampPath() + Constants.mysqlconfpath);
-            string myversion = p.getNginxAccessLog();
-            myversion = p.getNginxListenPort().ToString();
-            myversion = p.getNginxDocumentRoot();
-            myversion = p.getNginxErrorLog();
-            myversion = p.getNginxPIDPath();
-            myversion = p.GetMySQLDataDirFromConf();
+            string parsedValue = p.getNginxAccessLog();
+            parsedValue = p.getNginxListenPort().ToString();
+            parsedValue = p.getNginxDocumentRoot();
+            parsedValue = p.getNginxErrorLog();
+            parsedValue = p.getNginxPIDPath();
+            parsedValue = p.GetMySQLDataDirFromConf();
             ICollection<string> all = p.getNginxAliasDocRoots();
             ICollection<string> phpwrapers = p.getNginxPHPCGIPaths();
         }
@@ -1634,8 +1632,7 @@ namespace MAMP
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    string result = reader.ReadToEnd();
-                    return result;
+                    return reader.ReadToEnd();
                 }
             }
         }
@@ -1684,28 +1681,28 @@ namespace MAMP
 
             myparse.WritePHPErrorLogToConf(FileManager.ClearExcessBackSlashes(mampPath + Constants.mainlogsPath + "php_error.log"));
      
-            string phpexp = myparse.GetPHPversion();
+            string phpVersion = myparse.GetPHPversion();
 
-            SimpleLogger.Add2LogDirectly("phpversion from config:" + phpexp);
+            SimpleLogger.Add2LogDirectly("phpversion from config:" + phpVersion);
 
             // If the configured PHP folder doesn't exist, the max version is used, and the
             // extension dir points at that version's ext folder.
             if (!myparse.DoesPHPVersionSetInConfigExists())
             {
-                phpexp = myparse.GetPhpMax();
+                phpVersion = myparse.GetPhpMax();
 
-                SimpleLogger.Add2LogDirectly("phpversion does not exist, using version :" + phpexp);
+                SimpleLogger.Add2LogDirectly("phpversion does not exist, using version :" + phpVersion);
 
-                myparse.WritePHPExtensionDirToConf(FileManager.ClearExcessBackSlashes(mampPath + "bin\\php\\" + phpexp + "\\ext\\"));
+                myparse.WritePHPExtensionDirToConf(FileManager.ClearExcessBackSlashes(mampPath + "bin\\php\\" + phpVersion + "\\ext\\"));
                 myparse.WritePHPSessionSavePathToConf(mampPath + "bin\\php\\sessions\\");
 
-                myparse.writePHPVersion(phpexp);
-                myparse.writePHPIniDir(phpexp);
-                myparse.writeAdditionalLibrariesToPHP(phpexp);
+                myparse.writePHPVersion(phpVersion);
+                myparse.writePHPIniDir(phpVersion);
+                myparse.writeAdditionalLibrariesToPHP(phpVersion);
             }
             else
             {
-                myparse.WritePHPExtensionDirToConf(FileManager.ClearExcessBackSlashes(mampPath + "bin\\php\\" + phpexp + "\\ext\\"));
+                myparse.WritePHPExtensionDirToConf(FileManager.ClearExcessBackSlashes(mampPath + "bin\\php\\" + phpVersion + "\\ext\\"));
                 myparse.WritePHPSessionSavePathToConf(mampPath + "bin\\php\\sessions\\");
             }
 
@@ -1784,9 +1781,9 @@ namespace MAMP
 
             myparse.WritePHPErrorLogToConf(FileManager.ClearExcessBackSlashes(mampPath + Constants.mainlogsPath + "phperror.log"));
 
-            string phpexp = myparse.GetPhpMax();
+            string phpVersion = myparse.GetPhpMax();
 
-            myparse.WritePHPExtensionDirToConf(FileManager.ClearExcessBackSlashes(mampPath + "bin\\php\\" + phpexp + "\\ext\\"));
+            myparse.WritePHPExtensionDirToConf(FileManager.ClearExcessBackSlashes(mampPath + "bin\\php\\" + phpVersion + "\\ext\\"));
             myparse.WritePHPSessionSavePathToConf(mampPath + "bin\\php\\sessions\\");
 
             string port = myparse.GetMySQLPortFromConf();
@@ -1867,13 +1864,13 @@ namespace MAMP
                 int mysqlport = this.data.mysqlport;
                 // The parser is rebuilt off the UI thread. The continuation then runs on the
                 // synchronization context captured here, so it can touch the UI.
-                Task re = Task.Factory.StartNew(() =>
+                Task parserTask = Task.Factory.StartNew(() =>
                 {
                     //wait until configfile is ok
                     ParserConfiguration = new Parser(Settings.GetBaseMampPath() + Constants.apacheconfpath, Settings.GetBaseMampPath() + Constants.mysqlconfpath); 
                 });
 
-                re.ContinueWith(continuation => 
+                parserTask.ContinueWith(continuation => 
                 {
                     if (continuation.Exception == null)
                     {
@@ -1932,7 +1929,7 @@ namespace MAMP
 
                         if (continuation.Exception.Message != null)
                         {
-                            aw.Add2Log("E", "Exception on start apps:" + continuation.Exception.Message.ToString());
+                            aw.Add2Log("E", "Exception on start apps:" + continuation.Exception.Message);
                         }
 
 
@@ -1950,7 +1947,7 @@ namespace MAMP
 
                 if (ex.Message != null)
                 {
-                    aw.Add2Log("E", "Exception on start apps:" + ex.Message.ToString());
+                    aw.Add2Log("E", "Exception on start apps:" + ex.Message);
                 }
 
 
