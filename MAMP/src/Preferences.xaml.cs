@@ -92,16 +92,11 @@ namespace MAMP
 
             ClearDictionary();
 
-            bool startwhenpstrt = dataContext.StartWhenMAMPStart;
-            bool stopwhenpstop = dataContext.StopWhenMAMPStop;
-            bool checkpro = dataContext.CheckForMAMPPro;
-            bool startpageonstart = dataContext.OpenStartPageOnMAMPStart;
-
             //assign values
-            StartWhenMAMPStart.IsChecked = startwhenpstrt;
-            StopWhenMAMPStop.IsChecked = stopwhenpstop;
-            SCheckMAMPPROStart.IsChecked = checkpro;
-            OpenStartPageOnMAMPStart.IsChecked = startpageonstart;
+            StartWhenMAMPStart.IsChecked = dataContext.StartWhenMAMPStart;
+            StopWhenMAMPStop.IsChecked = dataContext.StopWhenMAMPStop;
+            SCheckMAMPPROStart.IsChecked = dataContext.CheckForMAMPPro;
+            OpenStartPageOnMAMPStart.IsChecked = dataContext.OpenStartPageOnMAMPStart;
 
             this.apacheport.Text = data.apacheport.ToString();
             this.nginxport.Text = data.nginxport.ToString();
@@ -248,7 +243,7 @@ namespace MAMP
                             // The MySQL port is read from the configuration as it is on disk, not
                             // from the edited value, because the running server still listens on
                             // the old port until the new configuration is written.
-                            string mysQLPort = parse.GetMySQLPortFromConf();
+                            string mySQLPortFromConf = parse.GetMySQLPortFromConf();
 
 
                             if (stoppingServers != null)
@@ -272,11 +267,11 @@ namespace MAMP
                             // The MySQL data directory comes from the parser handed in at
                             // construction. Without that parser, null is passed instead.
                             if (ParserConfiguration!=null)
-                                st = new ProccessStartManager(this.finishedStopRequest, Convert.ToInt32(mysQLPort), ParserConfiguration.GetMySQLDataDirFromConf(), 8889, null, null);
+                                st = new ProccessStartManager(this.finishedStopRequest, Convert.ToInt32(mySQLPortFromConf), ParserConfiguration.GetMySQLDataDirFromConf(), 8889, null, null);
 
                             else
 
-                                st = new ProccessStartManager(this.finishedStopRequest, Convert.ToInt32(mysQLPort), null, 8889, null, null);
+                                st = new ProccessStartManager(this.finishedStopRequest, Convert.ToInt32(mySQLPortFromConf), null, 8889, null, null);
 
 
                             if (st != null)
@@ -301,7 +296,7 @@ namespace MAMP
                         aw.Add2Log("E", "Exception in Preferences parse init and stopping services.");
                         if (continuation.Exception.Message != null)
                         {
-                            aw.Add2Log("E", "Exception is:" + continuation.Exception.Message.ToString());
+                            aw.Add2Log("E", "Exception is:" + continuation.Exception.Message);
                         }
                         if (startFailed != null)
                         {
@@ -498,7 +493,7 @@ namespace MAMP
             if (sender is TextBox)
             {
                 TextBox s = (TextBox)sender;
-                AddToChanges(s.Name.ToString(), s.Text.ToString());
+                AddToChanges(s.Name, s.Text);
             }
             ShowAllDict();
         }
@@ -510,8 +505,8 @@ namespace MAMP
                 CheckBox s = (CheckBox)sender;
                 // This stores "1" or "0". IsChecked.Value throws if the box is ever in the
                 // indeterminate state.
-                string isc = s.IsChecked.Value ? "1" : "0";
-                AddToChanges(s.Name.ToString(), isc);
+                string checkedValue = s.IsChecked.Value ? "1" : "0";
+                AddToChanges(s.Name, checkedValue);
             }
             ShowAllDict();
         }

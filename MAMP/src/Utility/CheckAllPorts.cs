@@ -70,10 +70,9 @@ namespace MAMP.Utility{
 		/// </summary>
 		public void CheckMySQLPorts()
 		{
-			int mysql_port = mysql;
-			if (!this.CheckSinglePort(mysql_port))
+			if (!this.CheckSinglePort(mysql))
 			{
-				this.portCheckFailedHandler(Constants.APP_MYSQL, mysql_port);
+				this.portCheckFailedHandler(Constants.APP_MYSQL, mysql);
 				return;
 			}
 			this.CheckSSLPorts();
@@ -99,8 +98,6 @@ namespace MAMP.Utility{
 		{
 			try
 			{
-				bool isAvailable = true;
-
 				IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
 				IPEndPoint[] ipEndPoints = ipGlobalProperties.GetActiveTcpListeners();
 
@@ -109,8 +106,7 @@ namespace MAMP.Utility{
 					// Any listener on this port counts, whatever local address it is bound to.
 					if (ipEndPoint.Port == port)
 					{
-						isAvailable = false;
-						return isAvailable;
+						return false;
 					}                    
 				}
 				return true;

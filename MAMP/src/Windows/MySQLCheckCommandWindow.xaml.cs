@@ -46,7 +46,7 @@ namespace MAMP.Windows {
                 lblCommandActionHeader.Content = MAMP.Properties.Resources.MySQLTools_UpgradeText;
                 DoCommand.Content = MAMP.Properties.Resources.MySQLTools_UpgradeCommand;
             }
-            else {  //MySQLToolsCommandEnum.check
+            else {  //MySQLToolsCommandEnum.verify
                 this.Title = MAMP.Properties.Resources.MySQLTools_CheckCaption;
                 lblCommandActionHeader.Content = MAMP.Properties.Resources.MySQLTools_CheckText;
                 DoCommand.Content = MAMP.Properties.Resources.MySQLTools_CheckCommand;
@@ -115,7 +115,7 @@ namespace MAMP.Windows {
         /// </summary>
         private void ExceptionResult(Exception e) {
             if( e.Message != null ) {
-                log.Add2Log("E","Error ic executing mysql command:" + e.Message.ToString());
+                log.Add2Log("E","Error ic executing mysql command:" + e.Message);
             }
             else {
                 log.Add2Log("E","Error ic executing mysql command");
@@ -142,7 +142,7 @@ namespace MAMP.Windows {
                 }
             }
             catch( Exception ex ) {
-                log.Add2Log("E","Error in scrolling items: " + ( ex.Message != null ? ex.Message.ToString() : null ));
+                log.Add2Log("E","Error in scrolling items: " + ex.Message);
             }
         }
     }

@@ -11,11 +11,11 @@ using ProccessHelper = stopProcessesMAMP.ProccessHelper;
 using System.Threading.Tasks;
 
 namespace MAMP.Windows {
+    /// <summary>
+    /// Runs the database upgrade automatically once the window is rendered, then closes itself.
+    /// </summary>
     public partial class MySQLTransferDatabasesSimple : WindowBase {
         
-        /// <summary>
-        /// Runs the database upgrade automatically once the window is rendered, then closes itself.
-        /// </summary>
         private ICollection<string> allfilesCP;
         private ICollection<string> allfoldersCP;
 
@@ -27,7 +27,7 @@ namespace MAMP.Windows {
         Logger.LoggerToFile log;
 
         string sourceDbPath;
-        List<int> targetDbPath;
+        List<int> targetDbTypes;
 
         string MAMPDbFolder;
 
@@ -41,14 +41,14 @@ namespace MAMP.Windows {
             this.DbSelection = DbSelection;
             this.data = data;
             this.log = log;
-            this.targetDbPath = new List<int>();
+            this.targetDbTypes = new List<int>();
             this.MAMPDbFolder = MAMPDbFolder;
             this.DataContext = this.data;
 
             // Only the 5.6 to 5.7 path is accepted; any other pair throws, so the window cannot be
             // built for it.
             if( TransferFrom == (int)MySQLType.MySQLType56 && TransferTo == (int)MySQLType.MySQLType57_and_57APD ) {
-                targetDbPath.Add((int)MySQLType.MySQLType57_and_57APD);
+                targetDbTypes.Add((int)MySQLType.MySQLType57_and_57APD);
             }
             else {
                 //programming error, this should never happend, before calling this method these constellation are tested and are allowed.
@@ -100,7 +100,7 @@ namespace MAMP.Windows {
 
                 string mysqlProccessIdPath = Settings.GetBaseMampPath() + Constants.mysqlprocesspidpath;
 
-                foreach( int target in targetDbPath ) {
+                foreach( int target in targetDbTypes ) {
 
                     string dataFolderPath = string.Empty;
                     string SourceDb = string.Empty;
@@ -118,22 +118,22 @@ namespace MAMP.Windows {
 
                     string mysqlDir = FileManager.ChangeSlashToBackSlash(dataFolderPath);
 
-                    List<string> pids = null;
+                    List<string> pidFiles = null;
 
                     // wait until the running server has written its pid file.
                     do {
-                        pids = FileManager.GetAllFileNamesFromDirectoryWithFileMask(mysqlDir, "*.pid");
-                    } while( pids.Count < 1 );
+                        pidFiles = FileManager.GetAllFileNamesFromDirectoryWithFileMask(mysqlDir, "*.pid");
+                    } while( pidFiles.Count < 1 );
 
-                    string pid = string.Empty;
-                    if( pids.Count > 1 ) {
+                    string pidFile = string.Empty;
+                    if( pidFiles.Count > 1 ) {
                         log.Add2Log("E","More than one MySQL pid file in destination db folder?");
                     }
 
                     // When several pid files exist, the last one listed is used.
-                    foreach( string s in pids ) {
-                        pid = s;
-                        log.Add2Log("I","MySQL PID file location is: " + pid);
+                    foreach( string s in pidFiles ) {
+                        pidFile = s;
+                        log.Add2Log("I","MySQL PID file location is: " + pidFile);
                     }
 
                     string userLogin = "root";
@@ -145,11 +145,11 @@ namespace MAMP.Windows {
                     // upgrade command template.
                     string mysqlCmd = " " + string.Format(Constants.mysqlCmdUpgradeMysqlCommand, userLogin, data.mysqlport.ToString());
 
-                    int pId = ProcessStartHelper.DoShellExecuteCommandErrorResultEventOutputBlockUIForSimpleNoWait(Settings.GetBaseMampPath(), @"bin\" + SourceDb + @"\bin\mysql_upgrade.exe", mysqlCmd, null, null, null);
+                    int upgradeProcessId = ProcessStartHelper.DoShellExecuteCommandErrorResultEventOutputBlockUIForSimpleNoWait(Settings.GetBaseMampPath(), @"bin\" + SourceDb + @"\bin\mysql_upgrade.exe", mysqlCmd, null, null, null);
 
                     // wait until the upgrade process has exited.
                     do {
-                    } while( ProccessHelper.IsProcessActive(pId) );
+                    } while( ProccessHelper.IsProcessActive(upgradeProcessId) );
 
                     log.Add2Log("I","Finished upgrade, Checking if mysqlupgrade is still active.");
 
